@@ -1,0 +1,9 @@
+namespace System.Web
+{
+    internal class HttpContext
+    {
+        public HttpContext()
+        {
+        }
+    }
+}
