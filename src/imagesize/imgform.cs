@@ -121,11 +121,11 @@ namespace imagesize
                         {
 
                             
-                            // Each entry must contain a '$'. For "pics/a.jpg$abc", "pics" is put
-                            // into the template in place of "repaceimg", and the files are
-                            // HPIMG\abc.jpg and HPIMG\zip_abc.jpg.
+                            // Each entry must contain a '$'. For "pics/a.jpg$abc", "pics/a.jpg" is
+                            // put into the template in place of "repaceimg", and the files are
+                            // HPIMG/abc.jpg and HPIMG/zip_abc.jpg.
                             string[] component = allDataL2[n].Split('$');
-                            string imgPath = component[0].Split('/')[0];//获取 路径  foodimg/20150702155009_771.jpg
+                            string imgPath = component[0];//获取 路径  foodimg/20150702155009_771.jpg
                             string imgFileName = component[1]+".jpg";
                             string imgFileNameZip = "zip_" + component[1] + ".jpg";
                             string FloderPath = "HPIMG";
@@ -133,9 +133,9 @@ namespace imagesize
                                 Directory.CreateDirectory(FloderPath); //如果不存在则创建文件夹
                             // Entry names come from the job file, so a name that resolves outside
                             // HPIMG is skipped.
-                            if (!IsInsideFolder(FloderPath, "HPIMG\\" + imgFileName) || !IsInsideFolder(FloderPath, "HPIMG\\" + imgFileNameZip))
+                            if (!IsInsideFolder(FloderPath, "HPIMG/" + imgFileName) || !IsInsideFolder(FloderPath, "HPIMG/" + imgFileNameZip))
                                 continue;
-                            Boolean existImgFilename = File.Exists("HPIMG\\" + imgFileName);
+                            Boolean existImgFilename = File.Exists("HPIMG/" + imgFileName);
                             // Only a missing full image is downloaded. A full image that already
                             // exists is not compressed again, even if its thumbnail is missing.
                             if (existImgFilename == false)
@@ -146,11 +146,11 @@ namespace imagesize
                                 // The work runs on the UI thread, so messages are pumped to
                                 // repaint the label.
                                 Application.DoEvents();
-                                Boolean ifdownLoadSucc = imgform.DownFile(imgUrl, "HPIMG\\" + imgFileName, ".jpg");
+                                Boolean ifdownLoadSucc = imgform.DownFile(imgUrl, "HPIMG/" + imgFileName, ".jpg");
                                 if (ifdownLoadSucc == true)
                                 {
                                     label1.Text = "正在压缩第" + nC + "条，共" + Lc + "条";
-                                    ImageManage.GetPicThumbnail("HPIMG\\" + imgFileName, "HPIMG\\" + imgFileNameZip, height, width, quality, false);
+                                    ImageManage.GetPicThumbnail("HPIMG/" + imgFileName, "HPIMG/" + imgFileNameZip, height, width, quality, false);
                                     Application.DoEvents();
                                 }
                                 else
@@ -218,14 +218,14 @@ namespace imagesize
 
 
                                 string FloderPathFrom = "图片";
-                                string FloderPathTo = "图片\\JPG";
+                                string FloderPathTo = "图片/JPG";
                                 if (!Directory.Exists(FloderPathFrom))
                                     Directory.CreateDirectory(FloderPathFrom); //如果不存在则创建文件夹
 
                                 if (!Directory.Exists(FloderPathTo))
                                     Directory.CreateDirectory(FloderPathTo); //如果不存在则创建文件夹
 
-                                if (!IsInsideFolder(FloderPathFrom, FloderPathFrom + "\\" + allDataL2[n]) || !IsInsideFolder(FloderPathTo, FloderPathTo + "\\new_" + allDataL2[n]))
+                                if (!IsInsideFolder(FloderPathFrom, FloderPathFrom + "/" + allDataL2[n]) || !IsInsideFolder(FloderPathTo, FloderPathTo + "/new_" + allDataL2[n]))
                                     continue;
 
 
@@ -234,25 +234,25 @@ namespace imagesize
                                 // already in the source folder are compressed.
                                 if (domain != "")
                                 {
-                                    if (!File.Exists(FloderPathFrom + "\\" + allDataL2[n]))
+                                    if (!File.Exists(FloderPathFrom + "/" + allDataL2[n]))
                                     {
                                         string imgFromUrl = domain + allDataL2[n];
 
                                         label1.Text = "正在下载第" + nC + "条，共" + Lc + "条";
                                         Application.DoEvents();
 
-                                        Boolean ifdownLoadSucc = imgform.DownFile(imgFromUrl, FloderPathFrom + "\\" + allDataL2[n], ".jpg");
+                                        Boolean ifdownLoadSucc = imgform.DownFile(imgFromUrl, FloderPathFrom + "/" + allDataL2[n], ".jpg");
                                     }
                                 }
-                                if (File.Exists(FloderPathFrom + "\\" + allDataL2[n]) == true)//离线图片存在
+                                if (File.Exists(FloderPathFrom + "/" + allDataL2[n]) == true)//离线图片存在
                                 {
                                     // For "a.jpg" the output is JPG\new_a.jpg. An existing output
                                     // is kept and not compressed again.
-                                    if (!File.Exists(FloderPathTo + "\\new_" + allDataL2[n]))
+                                    if (!File.Exists(FloderPathTo + "/new_" + allDataL2[n]))
                                     {
 
                                         label1.Text = "正在压缩第" + nC + "条，共" + Lc + "条";
-                                        ImageManage.GetPicThumbnail(FloderPathFrom + "\\" + allDataL2[n], FloderPathTo + "\\new_" + allDataL2[n], height, width, quality, false);
+                                        ImageManage.GetPicThumbnail(FloderPathFrom + "/" + allDataL2[n], FloderPathTo + "/new_" + allDataL2[n], height, width, quality, false);
                                         Application.DoEvents();
                                     }
                                 }
