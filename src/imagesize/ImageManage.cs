@@ -479,13 +479,12 @@ namespace imagesize
                 double newwidth = fromimg.Width;
                 double newheight = fromimg.Height;
 
-                // Landscape or square: fit the height if it is too tall, otherwise fit the width.
-                // For example, 1000x500 into 300x300 gives 300x150, because 500 ≤ 300 is false and
-                // the height is fitted first to 300x... wait, the height 500 > 300, so it becomes
-                // 600x300, which is wider than the target.
+                // Landscape or square: fit the width if it is too wide, otherwise fit the height.
+                // For example, 1000x500 into 300x300 gives 300x150, and 500x400 into 600x300
+                // gives 375x300.
                 if (fromimg.Width > fromimg.Height || fromimg.Width == fromimg.Height)
                 {
-                    if (fromimg.Height > targetHeight)
+                    if (fromimg.Width <= targetWidth)
                     {
                         newheight = targetHeight;
                         newwidth = fromimg.Width * (targetHeight / fromimg.Height);
