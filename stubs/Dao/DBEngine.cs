@@ -1,4 +1,4 @@
-// Stand-in for the Access database engine (DAO), which does not exist on this machine. It holds
+// Stand-in for the Access database engine (DAO), which exists only on Windows. It holds
 // only the member that the program calls, and CompactDatabase rewrites no database pages: it
 // copies the source to the destination.
 using System.IO;
