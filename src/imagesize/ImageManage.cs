@@ -39,16 +39,16 @@ namespace imagesize
         public static bool CombinImage(string fromFileName_back, string subFileName, string savePath, int quality, int position = 0)
         {
             // Image.FromFile keeps the file locked until the image is disposed. The background is
-            // released by the save path below, but the small image is never disposed here.
+            // released by the save path below, and the small image is disposed here.
             Image imgBack = System.Drawing.Image.FromFile(fromFileName_back);
 
             Image img = System.Drawing.Image.FromFile(subFileName);
 
-            // The result is ignored and true is returned. Load failures surface as exceptions,
-            // while a failed save is swallowed further down.
-            CombinImage(imgBack, img, savePath, quality, position);
+            // Load failures surface as exceptions, while a failed save returns false.
+            bool saved = CombinImage(imgBack, img, savePath, quality, position);
+            img.Dispose();
 
-            return true;
+            return saved;
         }
 
         /// <summary>
@@ -76,16 +76,14 @@ namespace imagesize
             //-----------底部黑色色块End--------------------
 
             g.DrawImage(img, x, y, img.Width, img.Height);
-            // Forces a full collection after every merge. This is costly under load and does not
-            // release the Graphics objects, which are only reclaimed by finalization.
+            g.Dispose();
+            // Forces a full collection after every merge, which is costly under load.
             GC.Collect();
 
             // Height and width are passed in that order, matching the method's (dHeight, dWidth)
             // signature. Keeping the back's own size means no scaling happens, only a JPEG
-            // re-encode. This call also disposes imgBack.
-            GetPicThumbnail(imgBack, savePath, imgBack.Height, imgBack.Width, quality, false);
-
-            return true;
+            // re-encode. This call also disposes imgBack, and returns false if the save fails.
+            return GetPicThumbnail(imgBack, savePath, imgBack.Height, imgBack.Width, quality, false);
         }
 
         /// <summary>
@@ -104,11 +102,10 @@ namespace imagesize
             // block. Transparent areas of img therefore show the background through.
             Graphics g = Graphics.FromImage(imgBack);
             g.DrawImage(img, startX, startY, img.Width, img.Height);
+            g.Dispose();
             GC.Collect();
 
-            GetPicThumbnail(imgBack, savePath, imgBack.Height, imgBack.Width, quality, false);
-
-            return true;
+            return GetPicThumbnail(imgBack, savePath, imgBack.Height, imgBack.Width, quality, false);
         }
 
         /// <summary>
@@ -128,6 +125,7 @@ namespace imagesize
             // the encoder and quality settings back to the caller through ref.
             Graphics g = Graphics.FromImage(imgBack);
             g.DrawImage(img, startX, startY, img.Width, img.Height);
+            g.Dispose();
             GC.Collect();
             // The quality parameter sets the JPEG compression level, not transparency. The
             // returned bitmap is a new, undisposed copy at the background's size.
@@ -147,6 +145,7 @@ namespace imagesize
             // Returns the same imgBack instance, now changed, rather than a copy.
             Graphics g = Graphics.FromImage(imgBack);
             g.DrawImage(img, startX, startY, img.Width, img.Height);
+            g.Dispose();
             GC.Collect();
             return imgBack;
         }
@@ -397,6 +396,9 @@ namespace imagesize
                 StrFormat.Alignment = StringAlignment.Far;
             }
             g.DrawString(word, font, bush, rect, StrFormat);
+            font.Dispose();
+            bush.Dispose();
+            StrFormat.Dispose();
 
             // Returns the measured width, rounded, so a caller can advance the x position for the
             // next piece of text.
@@ -413,9 +415,9 @@ namespace imagesize
             FileStream fs = File.OpenRead(fromFileName);
             string dirpath = Path.GetDirectoryName(savePath);
             // Creates the output folder first. A savePath with no directory part gives an empty
-            // dirpath, and CreateDirectory throws on it.
-            if (!Directory.Exists(dirpath)) Directory.CreateDirectory(dirpath);
-            // The stream must stay open for the image's lifetime, and it is never closed here.
+            // dirpath, which is the working folder and needs no creating.
+            if (dirpath != "" && !Directory.Exists(dirpath)) Directory.CreateDirectory(dirpath);
+            // The stream must stay open for the image's lifetime, and it is closed at the end.
             Image fromimg = Image.FromStream(fs, true);
 
 
@@ -473,18 +475,19 @@ namespace imagesize
                 }
                 // Saving back onto the source path would fail, because fs still holds the file.
                 fromimg.Save(savePath, ImageFormat.Jpeg);
+                fromimg.Dispose();
             }
             else
             {
                 double newwidth = fromimg.Width;
                 double newheight = fromimg.Height;
 
-                // Landscape or square: fit the width if it is too wide, otherwise fit the height.
-                // For example, 1000x500 into 300x300 gives 300x150, and 500x400 into 600x300
-                // gives 375x300.
+                // Landscape or square: fit the height if the image is relatively taller than the
+                // target, otherwise fit the width. For example, 1000x500 into 300x300 gives
+                // 300x150, and 500x400 into 600x300 gives 375x300.
                 if (fromimg.Width > fromimg.Height || fromimg.Width == fromimg.Height)
                 {
-                    if (fromimg.Width <= targetWidth)
+                    if (fromimg.Width * targetHeight <= fromimg.Height * targetWidth)
                     {
                         newheight = targetHeight;
                         newwidth = fromimg.Width * (targetHeight / fromimg.Height);
@@ -497,12 +500,17 @@ namespace imagesize
                 }
                 else
                 {
-                    // Portrait: only the height is limited. A portrait that is too wide but not
-                    // too tall keeps its size.
-                    if (fromimg.Height > targetHeight)
+                    // Portrait: the same rule, so a portrait that is too wide but not too tall
+                    // is fitted to the width.
+                    if (fromimg.Width * targetHeight <= fromimg.Height * targetWidth)
                     {
                         newheight = targetHeight;
                         newwidth = fromimg.Width * (targetHeight / fromimg.Height);
+                    }
+                    else
+                    {
+                        newwidth = targetWidth;
+                        newheight = fromimg.Height * (targetWidth / fromimg.Width);
                     }
                 }
 
@@ -565,6 +573,7 @@ namespace imagesize
                 bitmap.Dispose();
                 fromimg.Dispose();
             }
+            fs.Close();
         }
     }
 }

@@ -65,6 +65,7 @@ namespace imagesize.Tests
             string back = Write("back.jpg", JobTests.Jpeg(200, 150, Color.Blue));
             string saved = Path.Combine(dir, "corner.jpg");
             Assert.True(ImageManage.CombinImage(back, small, saved, 100, 10));
+            Assert.False(ImageManage.CombinImage(back, small, Path.Combine(dir, "no", "such.jpg"), 100, 10));
             using (Bitmap corner = Load(saved))
             {
                 Assert.Equal(new Size(200, 150), corner.Size);
@@ -110,6 +111,12 @@ namespace imagesize.Tests
             using (Bitmap z = Load(outFile)) Assert.Equal(new Size(300, 150), z.Size);
             ImageManage.ZoomAuto(Write("tall.jpg", JobTests.Jpeg(500, 400, Color.Red)), outFile, 600, 300, "", "");
             using (Bitmap z = Load(outFile)) Assert.Equal(new Size(375, 300), z.Size);
+            ImageManage.ZoomAuto(Write("high.jpg", JobTests.Jpeg(400, 300, Color.Red)), outFile, 300, 100, "", "");
+            using (Bitmap z = Load(outFile)) Assert.Equal(new Size(133, 100), z.Size);
+            ImageManage.ZoomAuto(Write("portrait.jpg", JobTests.Jpeg(150, 200, Color.Red)), outFile, 100, 300, "", "");
+            using (Bitmap z = Load(outFile)) Assert.Equal(new Size(100, 133), z.Size);
+            // The source is released once the call returns.
+            File.Open(Path.Combine(dir, "portrait.jpg"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             string mark = Write("mark.jpg", JobTests.Jpeg(20, 10, Color.Blue));
             ImageManage.ZoomAuto(Write("inside.jpg", JobTests.Jpeg(200, 100, Color.White)), outFile, 300, 300, "", mark);
@@ -122,6 +129,7 @@ namespace imagesize.Tests
                 Assert.True(c.B > c.R + 60 && c.B > c.G + 60, "no watermark at the corner: " + c);
                 Near(Color.White, z.GetPixel(170, 95));
             }
+            File.Open(Path.Combine(dir, "inside.jpg"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
     }
 }
