@@ -304,6 +304,8 @@ namespace imagesize
                 if (file.Equals(""))
                 {
                     label1.Text = "数据库路径不正确";
+                    sr.Close();
+                    File.Delete("accesscompact.txt");
                     return;
                 }
                 // The path must contain a '.'. For "D:\data\shop.mdb" the temporary file is
