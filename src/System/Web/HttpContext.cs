@@ -1,9 +1,0 @@
-namespace System.Web
-{
-    internal class HttpContext
-    {
-        public HttpContext()
-        {
-        }
-    }
-}
