@@ -274,9 +274,8 @@ namespace imagesize
         /// <returns></returns>
         public static System.Drawing.Bitmap ChageImgWidthHeight(Image iSource, int dHeight, int dWidth, bool returnMin = false)
         {
-            // ileft and itop end up as the drawn width and height. They are not offsets.
-            int itop = 0;
-            int ileft = 0;
+            int iheight = 0;
+            int iwidth = 0;
             System.Drawing.Size size = new System.Drawing.Size(iSource.Width, iSource.Height);
             // Shrinks only. An image that already fits inside the box keeps its own size and is
             // never enlarged.
@@ -288,21 +287,21 @@ namespace imagesize
                 // truncates.
                 if ((size.Width * dHeight) > (size.Height * dWidth))
                 {
-                    ileft = dWidth;
-                    itop = (dWidth * size.Height) / size.Width;
+                    iwidth = dWidth;
+                    iheight = (dWidth * size.Height) / size.Width;
                 }
                 else
                 {
-                    itop = dHeight;
+                    iheight = dHeight;
                     // A zero source width or height would cause division by zero. The check above
                     // does not guard against it.
-                    ileft = (size.Width * dHeight) / size.Height;
+                    iwidth = (size.Width * dHeight) / size.Height;
                 }
             }
             else
             {
-                ileft = size.Width;
-                itop = size.Height;
+                iwidth = size.Width;
+                iheight = size.Height;
             }
             System.Drawing.Bitmap outBmp;
             // Without returnMin the canvas is always dWidth x dHeight and the image is centred on
@@ -311,7 +310,7 @@ namespace imagesize
             if (!returnMin)
                 outBmp = new Bitmap(dWidth, dHeight);
             else
-                outBmp = new Bitmap(ileft, itop);
+                outBmp = new Bitmap(iwidth, iheight);
 
             Graphics g = Graphics.FromImage(outBmp);
 
@@ -324,12 +323,12 @@ namespace imagesize
 
             if (!returnMin)
                 g.DrawImage(iSource,
-                    new System.Drawing.Rectangle((dWidth - ileft) / 2, (dHeight - itop) / 2, ileft, itop),
+                    new System.Drawing.Rectangle((dWidth - iwidth) / 2, (dHeight - iheight) / 2, iwidth, iheight),
                     0, 0, iSource.Width, iSource.Height, GraphicsUnit.Pixel
                     );
             else
                 g.DrawImage(iSource,
-                    new System.Drawing.Rectangle(0, 0, ileft, itop),
+                    new System.Drawing.Rectangle(0, 0, iwidth, iheight),
                     0, 0, iSource.Width, iSource.Height, GraphicsUnit.Pixel
                     );
 
