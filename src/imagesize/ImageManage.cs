@@ -66,11 +66,11 @@ namespace imagesize
             // image, so such backgrounds throw here.
             Graphics g = Graphics.FromImage(imgBack);
             //单图
-            int x = Convert.ToInt32(imgBack.Width - img.Width - position);
+            int x = imgBack.Width - img.Width - position;
             // Anchors the small image to the bottom-right corner, inset by position pixels. For
             // example, an 800x600 back, a 100x50 small image and position 10 give x=690, y=540. A
             // small image larger than the back gives negative coordinates and is clipped.
-            int y = Convert.ToInt32(imgBack.Height - img.Height - position);
+            int y = imgBack.Height - img.Height - position;
             //-----------底部黑色色块Start--------------------
             g.FillRectangle(System.Drawing.Brushes.Black, x, y, img.Width, img.Height);
             //-----------底部黑色色块End--------------------
@@ -129,8 +129,7 @@ namespace imagesize
             GC.Collect();
             // The quality parameter sets the JPEG compression level, not transparency. The
             // returned bitmap is a new, undisposed copy at the background's size.
-            System.Drawing.Bitmap newBitmap = GetPicThumbnail(imgBack, imgBack.Height, imgBack.Width, quality, ref jpegICIinfo, ref ep, false);
-            return newBitmap;
+            return GetPicThumbnail(imgBack, imgBack.Height, imgBack.Width, quality, ref jpegICIinfo, ref ep, false);
         }
         /// <summary>
         /// 图片合并

@@ -48,9 +48,6 @@ namespace imagesize
             bool success = false;
             try
             {
-                String htmlMsg = String.Empty;
-                String htmlEncoding = String.Empty; 
-
                 HttpWebRequest myWebRequest = WebRequest.Create(stUrl) as HttpWebRequest;
                 myWebRequest.Method = "GET";
                 using (WebResponse response = myWebRequest.GetResponse())
@@ -61,8 +58,7 @@ namespace imagesize
                     {
                         HttpWebResponse HttpWResp = myWebRequest.GetResponse() as HttpWebResponse;
                         WebClient webClient = new WebClient();
-                        string p_Url = HttpWResp.ResponseUri.ToString();
-                        webClient.DownloadFile(p_Url, savepath);
+                        webClient.DownloadFile(HttpWResp.ResponseUri.ToString(), savepath);
 
                         success = true;
                     }
@@ -241,7 +237,7 @@ namespace imagesize
                                         label1.Text = "正在下载第" + nC + "条，共" + Lc + "条";
                                         Application.DoEvents();
 
-                                        Boolean ifdownLoadSucc = imgform.DownFile(imgFromUrl, FloderPathFrom + "/" + allDataL2[n], ".jpg");
+                                        imgform.DownFile(imgFromUrl, FloderPathFrom + "/" + allDataL2[n], ".jpg");
                                     }
                                 }
                                 if (File.Exists(FloderPathFrom + "/" + allDataL2[n]) == true)//离线图片存在
@@ -330,7 +326,7 @@ namespace imagesize
                 catch (Exception ee)
                 {
 
-                    label1.Text = "ACCESS组件修复失败:" + ee.Message.ToString();
+                    label1.Text = "ACCESS组件修复失败:" + ee.Message;
                 }
             }
             sr.Close();
